@@ -1,0 +1,51 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace TPDFilterLib
+{
+	[TypeLibType(4096), Guid("F4A5C4F4-EF3D-42B4-A3B5-E1CC6B4A889C"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
+	public interface _DTPDFilterEvents
+	{
+		[DispId(1), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+		void TPDPoint(int lngX, int lngY, int lngZ, int lngType, int lngPressure, int lngExtended, int lngResolution);
+	}
+	[TypeLibType(4096), Guid("50E3AB87-1CCA-44CF-8F9D-DA692F9E8B25"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
+	public interface _DTPDFilter
+	{
+		[DispId(1), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+		int ReadRawFile([MarshalAs(UnmanagedType.BStr)] ref string szFileName, int inrFormat);
+		[DispId(-552), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+		void AboutBox();
+	}
+	[TypeLibType((short)34), Guid("E0932481-A6F2-4EDA-BB0A-0757C486AFF6"), ComSourceInterfaces("TPDFilterLib._DTPDFilterEvents\0\0"), ComImport]
+	[ClassInterface(ClassInterfaceType.None)]
+	public class TPDFilterClass : _DTPDFilter, TPDFilter, _DTPDFilterEvents_Event
+	{
+		[DispId(1), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+		public virtual extern int ReadRawFile([MarshalAs(UnmanagedType.BStr)] ref string szFileName, int inrFormat);
+		[DispId(-552), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+		public virtual extern void AboutBox();
+	}
+	[ComVisible(false)]
+	public delegate void _DTPDFilterEvents_TPDPointEventHandler(int lngX, int lngY, int lngZ, int lngType, int lngPressure, int lngExtended, int lngResolution);
+	[TypeLibType(TypeLibTypeFlags.FHidden), ClassInterface(ClassInterfaceType.None)]
+	public sealed class _DTPDFilterEvents_SinkHelper : _DTPDFilterEvents
+	{
+		public _DTPDFilterEvents_TPDPointEventHandler m_TPDPointDelegate;
+		public int m_dwCookie;
+		public void TPDPoint(int a, int b, int c, int d, int e, int f, int g)
+		{
+			if (m_TPDPointDelegate != null)
+			{
+				this.m_TPDPointDelegate(a, b, c, d, e, f, g);
+				return;
+			}
+		}
+		internal _DTPDFilterEvents_SinkHelper()
+		{
+			m_dwCookie = 0;
+			m_TPDPointDelegate = null;
+		}
+	}
+}
