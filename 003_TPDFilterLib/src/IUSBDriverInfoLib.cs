@@ -11,6 +11,10 @@ namespace TPDFilterLib
 		[return: MarshalAs(UnmanagedType.BStr)]
 		string GetDriveLetterByHW_ID([In, MarshalAs(UnmanagedType.BStr)] string strInput);
 	}
+	[Guid("C7B2436B-2F6A-44BE-A50E-14C2C15ECB54"), CoClass(typeof(USBDriverInfoClass)), ComImport]
+	public interface USBDriverInfo : IUSBDriverInfo
+	{
+	}
 	[TypeLibType((short)2), Guid("2E90EB88-7A8C-4E4E-9EA7-306A5A5E5BDE"), ComImport]
 	[ClassInterface(ClassInterfaceType.None)]
 	public class USBDriverInfoClass : IUSBDriverInfo, USBDriverInfo

@@ -8,8 +8,8 @@ namespace AppsResources
     public class CFormDisply
     {
         /// <summary>
-        /// Every instance shares this list. Each constructor replaces it with a new empty list,
-        /// while lists already returned keep their contents.
+        /// Every instance shares this list. Each constructor and each call of getLanguagesArray
+        /// replaces it with a new list, while lists already returned keep their contents.
         /// </summary>
         public static ArrayList languagesArray;
 
@@ -19,11 +19,11 @@ namespace AppsResources
         }
 
         /// <summary>
-        /// Appends to the shared list without clearing it, so a second call on the same instance
-        /// lists each language twice. Returns the shared list itself, not a copy.
+        /// Fills a new shared list with the languages of strApplication alone and returns it.
         /// </summary>
         public ArrayList getLanguagesArray(string strApplication)
         {
+            languagesArray = new ArrayList();
             FillLanguages(strApplication);
             return languagesArray;
         }
@@ -33,7 +33,7 @@ namespace AppsResources
             {
                 // Matching ignores case, so "PropertiesP1" and "propertiesp1" select the same set.
                 // A null name throws here, and the catch below swallows it, leaving the list
-                // unchanged.
+                // empty.
                 switch (strApplication.ToLower())
                 {
 
