@@ -354,8 +354,8 @@ namespace DotNetSDK
 			if (RegEpos!=null)
 			{
 				BaseStationPlace = (int)this.GetRegistryValue(RegEpos, "BaseStationPlace", 0);
-				ClipsDistance = (float)this.GetRegistryValue(RegEpos, "ClipsDistance", 210f);
-				ClipsAngleDistance = (float)this.GetRegistryValue(RegEpos, "ClipsAngleDistance", 310f);
+				ClipsDistance = Convert.ToSingle(this.GetRegistryValue(RegEpos, "ClipsDistance", 210f));
+				ClipsAngleDistance = Convert.ToSingle(this.GetRegistryValue(RegEpos, "ClipsAngleDistance", 310f));
 
 				RegEpos.Close();
 
