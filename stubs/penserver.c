@@ -19,8 +19,14 @@ int PostMessage(void *hwnd, int msg, void *wparam, void *lparam); /* user32.c */
 static struct { long hwnd, paused, exclusive; } clients[MAX];
 static struct { long id, hw_id; } devices[MAX];
 static int client_count, device_count, playing;
-static long mode = EPOS_MOUSE_MODE, only_client;
-static struct timeval sleep_until;
+static long mode = EPOS_MOUSE_MODE, only_client, sleep_until;
+
+static long now_ms(void)
+{
+	struct timeval now;
+	gettimeofday(&now, NULL);
+	return now.tv_sec * 1000 + now.tv_usec / 1000;
+}
 
 /* Mono's Windows Forms reorders a burst of more than ten messages queued for one thread,
  * so each message is followed by a short pause. */
@@ -145,13 +151,7 @@ static void play(const char *line)
 			post(clients[i].hwnd, EPOSMSG_POINT_TYPE, words(a, b), words(0, type));
 		}
 	} else if (sscanf(line, "sleep %ld", &a) == 1) {
-		gettimeofday(&sleep_until, NULL);
-		sleep_until.tv_sec += a / 1000;
-		sleep_until.tv_usec += a % 1000 * 1000;
-		if (sleep_until.tv_usec >= 1000000) {
-			sleep_until.tv_sec++;
-			sleep_until.tv_usec -= 1000000;
-		}
+		sleep_until = now_ms() + a;
 	} else if (line[0] && line[0] != '#') {
 		fprintf(stderr, "penserver: unknown line: %s\n", line);
 	}
@@ -160,10 +160,7 @@ static void play(const char *line)
 /* Milliseconds left of the script's sleep, 0 when it is not sleeping. */
 static long sleep_left(void)
 {
-	struct timeval now;
-	long left;
-	gettimeofday(&now, NULL);
-	left = (sleep_until.tv_sec - now.tv_sec) * 1000 + (sleep_until.tv_usec - now.tv_usec) / 1000;
+	long left = sleep_until - now_ms();
 	return left > 0 ? left : 0;
 }
 
@@ -200,9 +197,9 @@ int main(void)
 			length -= end + 1 - script;
 			memmove(script, end + 1, length);
 		}
-		if (at_end && !sleep_left())
-			break;
 		left = sleep_left();
+		if (at_end && !left)
+			break;
 		reading = playing && !left && !at_end;
 		pending = XPending(display);
 		wait.tv_sec = pending ? 0 : left / 1000;
