@@ -197,7 +197,9 @@ namespace Tests
 			Assert.Equal(-1, unconnected.GetDeviceCount());
 			Assert.Equal("EPOS_CLIENT_DOES_NOT_EXISITS", unconnected.GetErrorString());
 
-			EposSDK alone = Connect(new List<string>());
+			EposSDK alone = new EposSDK();
+			Assert.False(alone.StartConnection());
+			Assert.Equal("EPOS_SERVER_DOES_NOT_EXISTS", alone.GetErrorString());
 			Assert.Equal(-1, Call(alone.GetDeviceCount));
 			Assert.Equal("EPOS_OPERATION_TIMEOUT", alone.GetErrorString());
 

@@ -313,6 +313,7 @@ namespace DotNetSDK
 		{
 			if (this.m_ControlForm != null)
 			{
+				this.m_ControlForm.Dispose();
 				this.m_ControlForm = null;
 			}
 			this.m_ControlForm = new ControlForm();
@@ -339,9 +340,14 @@ namespace DotNetSDK
 				System.Threading.Thread.Sleep(10);
 			}
 			#endregion
-			if (WhatIsWrong())
+			if (m_ServerWindow.ToInt32() == 0)
 			{
-				eConnectClient(this.m_ControlHandle);
+				m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
+				Result = false;
+			}
+			else if (WhatIsWrong())
+			{
+				Result = eConnectClient(this.m_ControlHandle);
 			}
 			else
 			{
@@ -351,7 +357,7 @@ namespace DotNetSDK
 			return Result;
 		}
 
-		private void eConnectClient(IntPtr Sender)
+		private bool eConnectClient(IntPtr Sender)
 		{
 			int SendMsg = CommonDefs.Win32.PostMessage(m_ServerWindow, (int)CommonDefs.MESSAGES.EPOSMSG_CONNECT, Sender, new IntPtr(0));
 
@@ -360,6 +366,7 @@ namespace DotNetSDK
 				m_ERRORCODE= CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS; 
 				m_ServerWindow = new IntPtr(0);
 			}
+			return SendMsg != 0;
 		}
 
 		//Tell our server that we are leaving
@@ -386,6 +393,10 @@ namespace DotNetSDK
 		/*Function to close control windows*/
 		private void CloseControlWindow()
 		{
+			if (m_ControlForm != null)
+			{
+				m_ControlForm.Dispose();
+			}
 			m_ControlForm = null;
 
 		}
