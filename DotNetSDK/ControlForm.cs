@@ -117,25 +117,25 @@ namespace DotNetSDK
 						{
 
 							WaitForMessageEvent.Reset();
-							switch (((IntPtr)m.WParam).ToInt32())
+							switch (m.WParam.ToInt32())
 							{
 								case 1:
 									{
-										m_SDK.DevArr(((IntPtr)m.LParam).ToInt32());
+										m_SDK.DevArr(m.LParam.ToInt32());
 									} break;
 								case 2:
 									{
-										m_SDK.DevDisconnect(((IntPtr)m.LParam).ToInt32());
+										m_SDK.DevDisconnect(m.LParam.ToInt32());
 
 									} break;
 								case 3:
 									{
-										m_SDK.DevEnum(((IntPtr)m.LParam).ToInt32());
+										m_SDK.DevEnum(m.LParam.ToInt32());
 
 									} break;
 								case 4:
 									{
-										m_SDK.DevTimeOut(((IntPtr)m.LParam).ToInt32());
+										m_SDK.DevTimeOut(m.LParam.ToInt32());
 
 									} break;
 							}
@@ -143,8 +143,8 @@ namespace DotNetSDK
 						}
 
 
-						m_Point.type = (short)(100 + (short)((IntPtr)m.WParam).ToInt32());
-						m_Point.baseID = (short)((IntPtr)m.LParam).ToInt32();
+						m_Point.type = (short)(100 + m.WParam.ToInt32());
+						m_Point.baseID = (short)m.LParam.ToInt32();
 						m_SDK.PointReceive(m_Point);
 
 
@@ -156,7 +156,7 @@ namespace DotNetSDK
 
 				case CommonDefs.MESSAGES.EPOSMSG_GET_HW_ID:
 					{
-						this.HWID = ((IntPtr)m.LParam).ToInt32();
+						this.HWID = m.LParam.ToInt32();
 						this.WaitForMessageEvent.Set();
 					} break;
 
@@ -165,24 +165,24 @@ namespace DotNetSDK
 
 				case CommonDefs.MESSAGES.EPOSMSG_POINT_X_Y:
 					{
-						this.m_Point.x = (short)CommonDefs.LowWord(((IntPtr)m.LParam).ToInt32());
-						this.m_Point.y = (short)CommonDefs.HightWord(((IntPtr)m.LParam).ToInt32());
+						this.m_Point.x = (short)CommonDefs.LowWord(m.LParam.ToInt32());
+						this.m_Point.y = (short)CommonDefs.HightWord(m.LParam.ToInt32());
 
 					} break;
 
 				case CommonDefs.MESSAGES.EPOSMSG_POINT_Z_P:
 					{
-						this.m_Point.z = (short)CommonDefs.LowWord(((IntPtr)m.LParam).ToInt32());
-						this.m_Point.p = (short)CommonDefs.HightWord(((IntPtr)m.LParam).ToInt32());
+						this.m_Point.z = (short)CommonDefs.LowWord(m.LParam.ToInt32());
+						this.m_Point.p = (short)CommonDefs.HightWord(m.LParam.ToInt32());
 
 					} break;
 
 				case CommonDefs.MESSAGES.EPOSMSG_POINT_TYPE:
 					{
-						this.m_Point.baseID = (short)CommonDefs.LowWord(((IntPtr)m.WParam).ToInt32());
-						this.m_Point.terminalID = (short)CommonDefs.HightWord(((IntPtr)m.WParam).ToInt32());
+						this.m_Point.baseID = (short)CommonDefs.LowWord(m.WParam.ToInt32());
+						this.m_Point.terminalID = (short)CommonDefs.HightWord(m.WParam.ToInt32());
 
-						this.m_Point.type = (short)CommonDefs.HightWord(((IntPtr)m.LParam).ToInt32());
+						this.m_Point.type = (short)CommonDefs.HightWord(m.LParam.ToInt32());
 
 
 						if (this.m_PageWidth != 0 && this.m_PageHeight != 0)
@@ -225,13 +225,13 @@ namespace DotNetSDK
 				case CommonDefs.MESSAGES.EPOSMSG_SET_MOUSE_MODE:
 					{
 
-						m_SDK.SetMouseMode(((IntPtr)m.LParam).ToInt32());
+						m_SDK.SetMouseMode(m.LParam.ToInt32());
 
 					} break;
 				case CommonDefs.MESSAGES.EPOSMSG_SET_PEN_MODE:
 					{
 
-						m_SDK.SetPenMode(((IntPtr)m.LParam).ToInt32());
+						m_SDK.SetPenMode(m.LParam.ToInt32());
 
 					} break;
 
@@ -239,7 +239,7 @@ namespace DotNetSDK
 				#region Server Functions
 				case CommonDefs.MESSAGES.GET_DEVICECOUNT_MESSAGE:
 					{
-						this.m_DeviceCount = ((IntPtr)m.WParam).ToInt32();
+						this.m_DeviceCount = m.WParam.ToInt32();
 						this.WaitForMessageEvent.Set();
 					} break;
 				case CommonDefs.MESSAGES.GET_SER_VER_MESSAGE:
@@ -259,7 +259,7 @@ namespace DotNetSDK
 					{
 						try
 						{
-							m_DspMethod = ((IntPtr)m.WParam).ToInt32();
+							m_DspMethod = m.WParam.ToInt32();
 						}
 						catch (System.Exception ex)
 						{
@@ -274,7 +274,7 @@ namespace DotNetSDK
 					{
 						try
 						{
-							this.m_DeviceType = ((IntPtr)m.WParam).ToInt32();
+							this.m_DeviceType = m.WParam.ToInt32();
 						}
 						catch (System.Exception ex)
 						{
@@ -328,13 +328,13 @@ namespace DotNetSDK
 			RegistryKey Rk_Key=Registry.CurrentUser;
 			
 
-			Rk_Key = (RegistryKey)Rk_Key.OpenSubKey(ControlForm.REG_EPOS_MouseEmulator, false);
+			Rk_Key = Rk_Key.OpenSubKey(ControlForm.REG_EPOS_MouseEmulator, false);
 
 			if(Rk_Key!=null)
 			{
 				this.cal_CenterX=(int)this.GetRegistryValue(Rk_Key, "CenterX", 0);
 				this.cal_CenterY=(int)this.GetRegistryValue(Rk_Key, "CenterY", 0);
-				this.cal_Step=(float)float.Parse((string)this.GetRegistryValue(Rk_Key, "Step", "0"));
+				this.cal_Step=float.Parse((string)this.GetRegistryValue(Rk_Key, "Step", "0"));
                 this.cal_Angle = (int)this.GetRegistryValue(Rk_Key, "Angle", 0);
 				Rk_Key.Close();
 			}
@@ -345,7 +345,7 @@ namespace DotNetSDK
 
 			//Read Epos setting
 			RegistryKey RegEpos = Registry.CurrentUser;
-			RegEpos = (RegistryKey)RegEpos.OpenSubKey(ControlForm.EPOS_REG_KEY, false);
+			RegEpos = RegEpos.OpenSubKey(ControlForm.EPOS_REG_KEY, false);
 			ClipsDistance = 210;
 			ClipsAngleDistance = 310;
 			BaseStationPlace = 0;
@@ -366,8 +366,8 @@ namespace DotNetSDK
 		public CommonDefs.EpointStruct ConvertCoordinateBStoPage(CommonDefs.EpointStruct in_Point)
 		{
 
-            double X = (float)in_Point.x;
-            double Y = (float)in_Point.y;
+            double X = in_Point.x;
+            double Y = in_Point.y;
 
 			switch (BaseStationPlace)
 			{
@@ -405,9 +405,9 @@ namespace DotNetSDK
 				Y=0.7071067 * (in_Point.y - in_Point.x + ClipsAngleDistance);
                 break;
             case 8:
-                float X0 = (float)in_Point.x;
+                float X0 = in_Point.x;
                 X0 -= cal_CenterX;
-                float Y0 = (float)in_Point.y;
+                float Y0 = in_Point.y;
                 Y0 -= cal_CenterY;
                 float RotX = X0 * cos_Angle - Y0 * sin_Angle;
                 Y0 = Y0 * cos_Angle + X0 * sin_Angle;
