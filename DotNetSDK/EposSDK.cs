@@ -345,7 +345,7 @@ namespace DotNetSDK
 				m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
 				Result = false;
 			}
-			else if (WhatIsWrong())
+			else if (ClientExists())
 			{
 				Result = eConnectClient(this.m_ControlHandle);
 			}
@@ -373,7 +373,7 @@ namespace DotNetSDK
 		private bool eDisconnectClient(IntPtr Sender)
 		{
 
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -406,7 +406,7 @@ namespace DotNetSDK
 		{
 			int Result = -1;
 
-			if (this.WhatIsWrong())
+			if (this.ClientExists())
 			{
 				IntPtr Msg = new IntPtr(in_DevID);
 
@@ -433,7 +433,7 @@ namespace DotNetSDK
 
 		private bool eSetExclusiveMode(IntPtr Sender, bool in_IsActive)
 		{
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -459,7 +459,7 @@ namespace DotNetSDK
 
 		private bool ePauseConnection(IntPtr Sender, bool Active)
 		{
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -482,7 +482,7 @@ namespace DotNetSDK
 
 		private bool eSendMeOnlyMode(IntPtr Sender, bool Active)
 		{
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -507,7 +507,7 @@ namespace DotNetSDK
 
 		private bool eScanNewDevices(IntPtr Sender)
 		{
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -528,7 +528,7 @@ namespace DotNetSDK
 		{
 			int Result = -1;
 
-			if (WhatIsWrong())
+			if (ClientExists())
 			{
 				int SendMsg = CommonDefs.Win32.PostMessage(m_ServerWindow, (int)CommonDefs.MESSAGES.EPOSMSG_DEVICECOUNT, Sender, m_ZEROPTR);
 
@@ -556,7 +556,7 @@ namespace DotNetSDK
 		private bool eSetPageSize(int in_Width, int in_Height)
 		{
 
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -566,7 +566,7 @@ namespace DotNetSDK
 			}
 			return Result;
 		}
-		private bool WhatIsWrong()
+		private bool ClientExists()
 		{
 			bool Result = true;
 
@@ -582,7 +582,7 @@ namespace DotNetSDK
 
 		private bool eSetDeviceMode(IntPtr Sender, CommonDefs.EposDevcieMode in_Mode)
 		{
-			bool Result = this.WhatIsWrong();
+			bool Result = this.ClientExists();
 
 			if (Result)
 			{
@@ -605,7 +605,7 @@ namespace DotNetSDK
 		{
 			CommonDefs.EposDevcieMode Mode = CommonDefs.EposDevcieMode.EPOS_MOUSE_MODE;
 
-			if (this.WhatIsWrong())
+			if (this.ClientExists())
 			{
 				int SendMsg = CommonDefs.Win32.PostMessage(m_ServerWindow, (int)CommonDefs.MESSAGES.EPOSMSG_GET_DEVICE_MODE, Sender, m_ZEROPTR);
 
