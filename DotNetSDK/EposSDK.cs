@@ -29,7 +29,7 @@ namespace DotNetSDK
 		{
 			m_ZEROPTR = new IntPtr(0);
 			SERAPPNAME = "Epos Server Event Window";
-			m_ServerWindow = new IntPtr(0);
+			m_ServerWindow = m_ZEROPTR;
 		}
 
 		public EposSDK()
@@ -231,10 +231,7 @@ namespace DotNetSDK
 		/// <returns>The number of active devices</returns>
 		public int GetDeviceCount()
 		{
-			int DevCount = -1;
-
-			DevCount = this.eGetDeviceCount(this.m_ControlHandle);
-			return DevCount;
+			return this.eGetDeviceCount(this.m_ControlHandle);
 		}
 
 		/// <summary>
@@ -329,10 +326,10 @@ namespace DotNetSDK
 			CreateInternalForm();
 			#endregion
 			#region Look for server window
-			m_ServerWindow = new IntPtr(0);
+			m_ServerWindow = m_ZEROPTR;
 			for (int i = 0; i < 10; i++)
 			{
-				m_ServerWindow = new IntPtr(CommonDefs.Win32.FindWindow(DotNetSDK.EposSDK.SERAPPNAME, null));
+				m_ServerWindow = new IntPtr(CommonDefs.Win32.FindWindow(SERAPPNAME, null));
 				if (m_ServerWindow.ToInt32() != 0)
 				{
 					break;
@@ -359,12 +356,12 @@ namespace DotNetSDK
 
 		private bool eConnectClient(IntPtr Sender)
 		{
-			int SendMsg = CommonDefs.Win32.PostMessage(m_ServerWindow, (int)CommonDefs.MESSAGES.EPOSMSG_CONNECT, Sender, new IntPtr(0));
+			int SendMsg = CommonDefs.Win32.PostMessage(m_ServerWindow, (int)CommonDefs.MESSAGES.EPOSMSG_CONNECT, Sender, m_ZEROPTR);
 
 			if (SendMsg==0)
 			{
 				m_ERRORCODE= CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS; 
-				m_ServerWindow = new IntPtr(0);
+				m_ServerWindow = m_ZEROPTR;
 			}
 			return SendMsg != 0;
 		}
@@ -383,7 +380,7 @@ namespace DotNetSDK
 				{
 					Result = false;
 					m_ERRORCODE= CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS; 
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 			}
 
@@ -416,7 +413,7 @@ namespace DotNetSDK
 				{
 					Result = -1;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 				else if (this.m_ControlForm.WaitForMessageEvent.WaitOne(500, false))
 				{
@@ -450,7 +447,7 @@ namespace DotNetSDK
 				{
 					Result = false;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 			}
 
@@ -474,7 +471,7 @@ namespace DotNetSDK
 				{
 					Result = false;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 			}
 			return Result;
@@ -498,7 +495,7 @@ namespace DotNetSDK
 				{
 					Result = false;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 			}
 
@@ -517,7 +514,7 @@ namespace DotNetSDK
 				{
 					Result = false;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 			}
 
@@ -545,7 +542,7 @@ namespace DotNetSDK
 				} 
 				else
 				{
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
 				}
 				
@@ -594,7 +591,7 @@ namespace DotNetSDK
 				{
 					Result = false;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 				}
 			}
 
@@ -622,7 +619,7 @@ namespace DotNetSDK
 				}
 				else
 				{
-					m_ServerWindow = new IntPtr(0);
+					m_ServerWindow = m_ZEROPTR;
 					m_ERRORCODE = CommonDefs.ERRORS.EPOS_SERVER_DOES_NOT_EXISTS;
 				}
 			}
