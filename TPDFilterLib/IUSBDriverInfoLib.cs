@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace TPDFilterLib
 {
-	[TypeLibType(4288), Guid("C7B2436B-2F6A-44BE-A50E-14C2C15ECB54"), ComImport]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDual), Guid("C7B2436B-2F6A-44BE-A50E-14C2C15ECB54"), ComImport]
 	public interface IUSBDriverInfo
 	{
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(1)]
@@ -15,7 +15,7 @@ namespace TPDFilterLib
 	public interface USBDriverInfo : IUSBDriverInfo
 	{
 	}
-	[TypeLibType((short)2), Guid("2E90EB88-7A8C-4E4E-9EA7-306A5A5E5BDE"), ComImport]
+	[TypeLibType(TypeLibTypeFlags.FCanCreate), Guid("2E90EB88-7A8C-4E4E-9EA7-306A5A5E5BDE"), ComImport]
 	[ClassInterface(ClassInterfaceType.None)]
 	public class USBDriverInfoClass : IUSBDriverInfo, USBDriverInfo
 	{

@@ -6,13 +6,13 @@ using System.Runtime.InteropServices.ComTypes;
 
 namespace TPDFilterLib
 {
-	[TypeLibType(4096), Guid("F4A5C4F4-EF3D-42B4-A3B5-E1CC6B4A889C"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable), Guid("F4A5C4F4-EF3D-42B4-A3B5-E1CC6B4A889C"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
 	public interface _DTPDFilterEvents
 	{
 		[DispId(1), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
 		void TPDPoint(int lngX, int lngY, int lngZ, int lngType, int lngPressure, int lngExtended, int lngResolution);
 	}
-	[TypeLibType(4096), Guid("50E3AB87-1CCA-44CF-8F9D-DA692F9E8B25"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable), Guid("50E3AB87-1CCA-44CF-8F9D-DA692F9E8B25"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
 	public interface _DTPDFilter
 	{
 		[DispId(1), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
@@ -24,7 +24,7 @@ namespace TPDFilterLib
 	public interface TPDFilter : _DTPDFilter, _DTPDFilterEvents_Event
 	{
 	}
-	[TypeLibType((short)34), Guid("E0932481-A6F2-4EDA-BB0A-0757C486AFF6"), ComSourceInterfaces("TPDFilterLib._DTPDFilterEvents\0\0"), ComImport]
+	[TypeLibType(TypeLibTypeFlags.FCanCreate | TypeLibTypeFlags.FControl), Guid("E0932481-A6F2-4EDA-BB0A-0757C486AFF6"), ComSourceInterfaces("TPDFilterLib._DTPDFilterEvents\0\0"), ComImport]
 	[ClassInterface(ClassInterfaceType.None)]
 	public class TPDFilterClass : _DTPDFilter, TPDFilter, _DTPDFilterEvents_Event
 	{
@@ -34,7 +34,7 @@ namespace TPDFilterLib
 		public virtual extern void AboutBox();
 		public virtual extern event _DTPDFilterEvents_TPDPointEventHandler TPDPoint;
 	}
-	[ComEventInterface(typeof(_DTPDFilterEvents), typeof(_DTPDFilterEvents_EventProvider)), TypeLibType((short)16), ComVisible(false)]
+	[ComEventInterface(typeof(_DTPDFilterEvents), typeof(_DTPDFilterEvents_EventProvider)), TypeLibType(TypeLibTypeFlags.FHidden), ComVisible(false)]
 	public interface _DTPDFilterEvents_Event
 	{
 		event _DTPDFilterEvents_TPDPointEventHandler TPDPoint;
@@ -89,12 +89,11 @@ namespace TPDFilterLib
 	{
 		public _DTPDFilterEvents_TPDPointEventHandler m_TPDPointDelegate;
 		public int m_dwCookie;
-		public void TPDPoint(int a, int b, int c, int d, int e, int f, int g)
+		public void TPDPoint(int lngX, int lngY, int lngZ, int lngType, int lngPressure, int lngExtended, int lngResolution)
 		{
 			if (m_TPDPointDelegate != null)
 			{
-				this.m_TPDPointDelegate(a, b, c, d, e, f, g);
-				return;
+				this.m_TPDPointDelegate(lngX, lngY, lngZ, lngType, lngPressure, lngExtended, lngResolution);
 			}
 		}
 		internal _DTPDFilterEvents_SinkHelper()
