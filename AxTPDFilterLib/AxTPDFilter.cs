@@ -41,8 +41,7 @@ namespace AxTPDFilterLib
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("ReadRawFile", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int rVal = this.ocx.ReadRawFile(ref szFileName, inrFormat);
-            return rVal;
+            return this.ocx.ReadRawFile(ref szFileName, inrFormat);
         }
         
         public virtual void AboutBox()

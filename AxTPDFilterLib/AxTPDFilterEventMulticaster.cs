@@ -20,10 +20,9 @@ namespace AxTPDFilterLib
 
         public virtual void TPDPoint(int lngX, int lngY, int lngZ, int lngType, int lngPressure, int lngExtended, int lngResolution)
         {
-            _DTPDFilterEvents_TPDPointEvent TPDPointEvent = new _DTPDFilterEvents_TPDPointEvent(lngX, lngY, lngZ, lngType, lngPressure, lngExtended, lngResolution);
             // Sender is the host control, not this sink, so form handlers see the control that
             // raised it.
-            this.parent.RaiseOnTPDPoint(this.parent, TPDPointEvent);
+            this.parent.RaiseOnTPDPoint(this.parent, new _DTPDFilterEvents_TPDPointEvent(lngX, lngY, lngZ, lngType, lngPressure, lngExtended, lngResolution));
         }
 
         // Fields
