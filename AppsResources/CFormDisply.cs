@@ -91,7 +91,7 @@ namespace AppsResources
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
